@@ -1,0 +1,174 @@
+namespace Kingdee.K3.Setup.Fx
+{
+    using Microsoft.Win32;
+    using System;
+    using System.Security.Permissions;
+
+    public class RegistryHelper
+    {
+        // Methods
+        static RegistryHelper()
+        {
+            // The view follows the operating system, not the process, so a 32-bit installer on
+            // 64-bit Windows still reaches the native 64-bit registry instead of being redirected.
+            view = RegistryView.Registry32;
+            if (Environment.Is64BitOperatingSystem)
+            {
+                view = RegistryView.Registry64;
+            }
+            else
+            {
+                view = RegistryView.Registry32;
+            }
+        }
+
+        public static bool CreateSubKey(RegistryHive key, string subkey)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                key2.CreateSubKey(subkey);
+            }
+            // Always returns true; any failure surfaces as an exception from the registry calls.
+            return true;
+        }
+
+        public static bool DeleteKey(RegistryHive key, RegistryView view, string subkey, string KeyName)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                using (RegistryKey key3 = key2.OpenSubKey(subkey, true))
+                {
+                    if (key3 == null)
+                    {
+                        return true;
+                    }
+                    // Passing false means a missing value does not throw, so a missing key and a
+                    // missing value both count as success.
+                    key3.DeleteValue(KeyName, false);
+                    return true;
+                }
+            }
+        }
+
+        public static bool DeleteSubKeyTree(RegistryHive key, string subkey)
+        {
+            return DeleteSubKeyTree(key, view, subkey);
+        }
+
+        public static bool DeleteSubKeyTree(RegistryHive key, RegistryView view, string subkey)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                using (RegistryKey key3 = key2.OpenSubKey(subkey, true))
+                {
+                    // The existence check is needed because DeleteSubKeyTree throws when the
+                    // subkey is absent, and deleting nothing should succeed.
+                    if (key3 != null)
+                    {
+                        key2.DeleteSubKeyTree(subkey);
+                    }
+                    return true;
+                }
+            }
+        }
+
+        public static bool ExistSubKey(RegistryHive key, string subkey)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                // Opens the key read-only, so this only tests existence, not write access.
+                return (key2.OpenSubKey(subkey) != null);
+            }
+        }
+
+        public static T Read<T>(RegistryHive key, string subkey, string KeyName, Func<object, T> reader)
+        {
+            return Read<T>(key, view, subkey, KeyName, reader);
+        }
+
+        public static T Read<T>(RegistryHive key, RegistryView view, string subkey, string KeyName, Func<object, T> reader)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                {
+                    object obj2;
+                    if (key3 == null)
+                    {
+                        return default(T);
+                    }
+                    // A null value means the value is absent, so the reader is never given null; a
+                    // missing key or value yields default(T).
+                    if ((obj2 = key3.GetValue(KeyName)) != null)
+                    {
+                        return reader(obj2);
+                    }
+                    return default(T);
+                }
+            }
+        }
+
+        public static string Read(RegistryHive key, string subkey, string KeyName)
+        {
+            return Read(key, view, subkey, KeyName);
+        }
+
+        public static string Read(RegistryHive key, RegistryView view, string subkey, string KeyName)
+        {
+            try
+            {
+                using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+                {
+                    using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                    {
+                        if (key3 == null)
+                        {
+                            return null;
+                        }
+                        // A value that exists but is not a string also yields null.
+                        return (key3.GetValue(KeyName) as string);
+                    }
+                }
+            }
+            catch
+            {
+                // Every failure, including denied access, is reported as null, the same as a
+                // missing value.
+                return null;
+            }
+        }
+
+        [SecurityPermission(SecurityAction.Demand)]
+        public static bool Write(RegistryHive key, RegistryView view, string subkey, string KeyName, object Value, RegistryValueKind kind = RegistryValueKind.String)
+        {
+            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            {
+                RegistryKey key3 = key2.OpenSubKey(subkey, true);
+                if (key3 == null)
+                {
+                    // Creates any missing intermediate keys and opens the new key writable.
+                    key3 = key2.CreateSubKey(subkey);
+                }
+                key3.SetValue(KeyName, Value, kind);
+                // Flushing makes the value persist before the method returns.
+                key3.Flush();
+                key2.Flush();
+                return true;
+            }
+        }
+
+        // Properties
+        public static string Wow6432Node
+        {
+            get
+            {
+                // In the 64-bit view, 32-bit software entries live under Wow6432Node; a 32-bit
+                // system has only the plain SOFTWARE root.
+                return (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "SOFTWARE");
+            }
+        }
+
+        // Fields
+        private static RegistryView view;
+    }
+}
