@@ -120,7 +120,7 @@ namespace Kingdee.K3.Setup.Fx
             // parsed is left to ReadXml.
             if (File.Exists(msgFilePath))
             {
-                KDPackage package = Utility.ReadXml<KDPackage>(msgFilePath);
+                KDPackage package = Serializer.ReadXmlToObject<KDPackage>(msgFilePath);
 
                 #region 多语言处理
                 foreach (SetupType stype in package.SetupTypes)

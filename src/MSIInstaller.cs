@@ -8,13 +8,10 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Kingdee.K3.Setup.Fx.Resourse;
-using Kingdee.K3.Setup.Fx.WPF;
 using Microsoft.WindowsInstaller;
 using Microsoft.Win32;
 using System.IO;
 using System.Globalization;
-using Kingdee.BOS.CommandTools.Tools;
-using Kingdee.BOS.CommandTools.Schedulers;
 using System.Linq;
 using String = System.String;
 
@@ -665,6 +662,9 @@ namespace Kingdee.K3.Setup.Fx
             // Resets progress state and CancelPending, so a cancel from an earlier run does not
             // abort this one.
             initParams();
+            ActionState = ProductActionState.Install;
+            PackageBaseName = Path.GetFileNameWithoutExtension(package.MSIPath);
+            packageDirectory = Path.GetDirectoryName(package.MSIPath);
 
             // The installer's own UI is turned off so that every message goes through
             // extUIRecordHandler instead.
@@ -778,9 +778,8 @@ namespace Kingdee.K3.Setup.Fx
         }
 
         /// <summary>
-        /// Adds dependencies depth first and skips names already in the list; the recursion still
-        /// descends into dependencies of a feature already present, so a dependency cycle never
-        /// ends.
+        /// Adds dependencies depth first and skips names already in the list; it descends only into
+        /// a feature it has just added, so a dependency cycle ends.
         /// </summary>
         private static void GetAllDependencyFeatures(KDFeature feature, ref List<string> features)
         {
@@ -788,8 +787,10 @@ namespace Kingdee.K3.Setup.Fx
             foreach (KDFeature fe in feature.DependencyFeatures)
             {
                 if (!features.Contains(fe.FeatureName))
+                {
                     features.Add(fe.FeatureName);
-                GetAllDependencyFeatures(fe, ref features);
+                    GetAllDependencyFeatures(fe, ref features);
+                }
             }
         }
 
@@ -850,6 +851,7 @@ namespace Kingdee.K3.Setup.Fx
         public void Repair(MSIPackage package, string InstallPah)
         {
             initParams();
+            BeginProductAction(ProductActionState.Repair, package.ProductCode.ToString("B"));
 
             Installer.SetInternalUI(InstallUILevel.None);
             InstallLogModes logModes = getMessageFilters();
@@ -903,6 +905,7 @@ namespace Kingdee.K3.Setup.Fx
         public void AddOrRemove(MSIPackage package, string InstallPath)
         {
             initParams();
+            BeginProductAction(ProductActionState.Install, package.ProductCode.ToString("B"));
             Installer.SetInternalUI(InstallUILevel.None);
             InstallLogModes logModes = getMessageFilters();
             Installer.SetExternalUI(this.extUIRecordHandler, logModes, this);
@@ -1113,6 +1116,7 @@ namespace Kingdee.K3.Setup.Fx
             // Throws if productCode is not a GUID; the braced "B" form is what the installer
             // expects.
             string ProductCode = new Guid(productCode).ToString("B");
+            BeginProductAction(ProductActionState.Uninstall, ProductCode);
             Installer.SetInternalUI(InstallUILevel.None);
             InstallLogModes logModes = getMessageFilters();
             Installer.SetExternalUI(this.extUIRecordHandler, logModes, this);

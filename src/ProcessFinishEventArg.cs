@@ -59,7 +59,7 @@ namespace Kingdee.K3.Setup.Fx
             set
             {
                 type = value;
-                RaisePropertyEvent("FinisheType");
+                RaisePropertyEvent("Type");
             }
         }
         /// <summary>

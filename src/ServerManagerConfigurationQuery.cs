@@ -76,4 +76,22 @@ namespace Kingdee.K3.Setup.Fx
         [XmlAttribute]
         public bool Default { get; set; }
     }
+
+    /// <summary>
+    /// A role or feature of the server configuration query.
+    /// </summary>
+    public abstract class BaseSvr
+    {
+        [XmlAttribute]
+        public string Id { get; set; }
+
+        [XmlAttribute]
+        public string DisplayName { get; set; }
+
+        [XmlAttribute]
+        public bool Installed { get; set; }
+
+        [XmlIgnore]
+        public abstract IList<BaseSvr> Children { get; }
+    }
 }

@@ -45,7 +45,7 @@ namespace Kingdee.K3.Setup.Fx
             // A missing file fails before any parsing, with the path in the exception.
             if (!File.Exists(xmlFile))
                 throw new FileNotFoundException("安装配置清单文件不存在", xmlFile);
-            return Utility.ReadXml<SetupConfig>(xmlFile);
+            return Serializer.ReadXmlToObject<SetupConfig>(xmlFile);
         }
 
         public void SaveConfig(string xmlFile)

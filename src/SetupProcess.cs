@@ -1,4 +1,3 @@
-using Kingdee.K3.Setup.Fx.Actions;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -23,10 +22,6 @@ namespace Kingdee.K3.Setup.Fx
         internal Func<SetupActionCollection<SetupStepBase>> SetupNewStepsFunc { get; private set; }
         internal Func<SetupActionCollection<SetupStepBase>> RemoveAllStepsFunc { get; private set; }
         internal Func<SetupActionCollection<SetupStepBase>> AddRemoveStepsFunc { get; private set; }
-        /// <summary>
-        /// Build never assigns RepairStepsFunc, so choosing ProcessType.Repair invokes a null
-        /// delegate when the steps are first requested.
-        /// </summary>
         internal Func<SetupActionCollection<SetupStepBase>> RepairStepsFunc { get; private set; }
         internal Func<SetupActionCollection<SetupStepBase>> UpdateStepsFunc { get; private set; }
         /// <summary>
@@ -124,6 +119,7 @@ namespace Kingdee.K3.Setup.Fx
             ret.UpdateStepsFunc = () => BuildSteps(config.ProcessConfig.UpdateSteps, ret);
             ret.RemoveAllStepsFunc = () => BuildSteps(config.ProcessConfig.RemoveAllSteps, ret);
             ret.AddRemoveStepsFunc = () => BuildSteps(config.ProcessConfig.AddRemoveSteps, ret);
+            ret.RepairStepsFunc = () => BuildSteps(config.ProcessConfig.RepaireSteps, ret);
 
             return ret;
         }
@@ -187,11 +183,8 @@ namespace Kingdee.K3.Setup.Fx
                         }
                         else
                         {
-                            // When the last task of the last step completes, Finished can be
-                            // raised twice: once here, and again below because DoNextTaskImpl
-                            // returns false at the end.
-                            if (actions.IsLast && action.ParentStep.SetupTasks.IsLast && action.Status == TaskState.Completed)
-                                EventHandlerHelper.Fire(ret.Finished, ret, new TaskFinishEventArgs(false, "MSIPackage"));
+                            // DoNextTaskImpl returns false after the last task of the last step,
+                            // and Finished is raised once then.
                             if (!(action as SetupTaskBase).ParentStep.ParentProcess.DoNextTaskImpl())
                             {
                                 EventHandlerHelper.Fire(ret.Finished, ret, new TaskFinishEventArgs(false, "MSIPackage"));
@@ -277,7 +270,7 @@ namespace Kingdee.K3.Setup.Fx
             string isOS = RegistryHelper.Read(RegistryHive.LocalMachine, "SYSTEM\\ControlSet001\\Control\\Nls\\Language", "Default");
 
             // With no value, this behaves as if the system language were simplified Chinese.
-            if (string.IsNullOrWhiteSpace(isOS)) isOS = "2052";
+            if (string.IsNullOrWhiteSpace(isOS)) isOS = "0804";
 
             isOS = isOS.TrimStart('0').ToLowerInvariant();
 

@@ -4,9 +4,6 @@ using System.Text;
 using System.Diagnostics;
 using System.Windows;
 using System.Collections.Concurrent;
-using Kingdee.BOS.CmdSchedule;
-using Kingdee.BOS.CmdSchedule.Utils;
-using Kingdee.BOS.CmdSchedule.CmdService;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
@@ -28,6 +25,7 @@ namespace Kingdee.K3.Setup.Fx
         {
             this.UIThread = Thread.CurrentThread;
             this.application = app;
+            TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
         }
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)

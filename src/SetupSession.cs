@@ -821,9 +821,13 @@ namespace Kingdee.K3.Setup.Fx
         /// </summary>
         public bool Upgrade { get; private set; }
 
+        /// <summary>
+        /// Tells the user that the cancel is pending, on a pool thread so that the installer's
+        /// callback thread goes on at once.
+        /// </summary>
         internal void ShowCancelPendingPromptAsync()
         {
-
+            ThreadPool.QueueUserWorkItem(state => ShowUserMessage(ResourcesHelper.getInstance().ReadRes("CancelSetupPending")));
         }
 
         public Log Loger { get; private set; }
