@@ -36,8 +36,6 @@ namespace Kingdee.K3.Setup.Fx
         {
             lock (sync)
             {
-                if (writer != null)
-                    return;
                 var stream = new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
                 writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
             }

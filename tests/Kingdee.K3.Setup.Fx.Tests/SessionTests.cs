@@ -50,6 +50,8 @@ namespace Kingdee.K3.Setup.Fx.Tests
             SetupSession session = Sessions.New();
             Assert.Equal(2052, session.CurrentCulture.LCID);
 
+            string created = new[] { "SYSTEM", "SYSTEM\\ControlSet001", "SYSTEM\\ControlSet001\\Control", "SYSTEM\\ControlSet001\\Control\\Nls", languageKey }
+                .First(key => !RegistryHelper.ExistSubKey(RegistryHive.LocalMachine, key));
             RegistryView view = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
             RegistryHelper.Write(RegistryHive.LocalMachine, view, languageKey, "Default", "0409");
             try
@@ -58,7 +60,7 @@ namespace Kingdee.K3.Setup.Fx.Tests
             }
             finally
             {
-                RegistryHelper.DeleteSubKeyTree(RegistryHive.LocalMachine, languageKey);
+                RegistryHelper.DeleteSubKeyTree(RegistryHive.LocalMachine, created);
             }
 
             foreach (var map in new[] { Tuple.Create(1041, 1033), Tuple.Create(1028, 1028), Tuple.Create(3076, 3076), Tuple.Create(2052, 2052) })
