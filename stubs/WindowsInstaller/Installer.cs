@@ -72,16 +72,18 @@ namespace Microsoft.WindowsInstaller
                 productName = database.ReadProperty("ProductName");
             }
             string[] features = List(properties, "ADDLOCAL");
+            string packageFile = Path.GetFullPath(packagePath);
+            string source = Path.GetDirectoryName(packageFile);
             Run("InstallProduct " + packagePath + " " + commandLine, features.Select(f => Tuple.Create("AddLocal", f)));
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProductsKey + "\\" + Normalize(productCode)))
             {
-                key.SetValue("PackagePath", Path.GetFullPath(packagePath));
-                key.SetValue("InstallSource", Path.GetDirectoryName(Path.GetFullPath(packagePath)));
+                key.SetValue("PackagePath", packageFile);
+                key.SetValue("InstallSource", source);
                 key.SetValue("ProductName", productName ?? "");
                 key.SetValue("InstallDirectory", Get(properties, "INSTALLDIR") ?? "");
                 key.SetValue("Transforms", transforms ?? "");
                 key.SetValue("Context", InstallContext.Machine.ToString());
-                key.SetValue("Sources", new[] { Path.GetDirectoryName(Path.GetFullPath(packagePath)) }, RegistryValueKind.MultiString);
+                key.SetValue("Sources", new[] { source }, RegistryValueKind.MultiString);
                 key.SetValue("Features", features, RegistryValueKind.MultiString);
             }
             errorCode = 0;
@@ -122,7 +124,7 @@ namespace Microsoft.WindowsInstaller
 
         public static InstallState ProductState(string productCode)
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ProductsKey + "\\" + Normalize(productCode)))
+            using (RegistryKey key = FindProduct(productCode, false))
             {
                 return key == null ? InstallState.Unknown : InstallState.Default;
             }
@@ -130,7 +132,7 @@ namespace Microsoft.WindowsInstaller
 
         public static InstallState FeatureState(string productCode, string feature)
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ProductsKey + "\\" + Normalize(productCode)))
+            using (RegistryKey key = FindProduct(productCode, false))
             {
                 if (key == null)
                     return InstallState.Unknown;
@@ -181,13 +183,18 @@ namespace Microsoft.WindowsInstaller
         /// </summary>
         internal static RegistryKey OpenProduct(string productCode, bool writable)
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(ProductsKey + "\\" + Normalize(productCode), writable);
+            RegistryKey key = FindProduct(productCode, writable);
             if (key == null)
                 throw new InstallerException(1605, "This action is only valid for products that are currently installed: " + productCode);
             return key;
         }
 
-        internal static string Normalize(string productCode)
+        private static RegistryKey FindProduct(string productCode, bool writable)
+        {
+            return Registry.LocalMachine.OpenSubKey(ProductsKey + "\\" + Normalize(productCode), writable);
+        }
+
+        private static string Normalize(string productCode)
         {
             return new Guid(productCode).ToString("B").ToUpperInvariant();
         }
