@@ -133,9 +133,11 @@ namespace Kingdee.K3.Setup.Fx
 
         public static void UpdateMSIPackage(this SetupSession session, MSIPackage package, EventHandler<ProgressEventArgs> progressCallback, EventHandler<TaskFinishEventArgs> finishedCallback, string installPath = null)
         {
-            // This runs synchronously on the caller's thread. The progress and finish callbacks
-            // are not used.
+            // This runs synchronously on the caller's thread, then reports the finish.
+            session.Installer.ProgressChanged = progressCallback;
             session.Installer.Update(package, installPath);
+            if (finishedCallback != null)
+                finishedCallback(session, new TaskFinishEventArgs(false, "MSIPackage"));
         }
 
         internal static void ModifyMSIPackage(this SetupSession session, MSIPackage package, EventHandler<ProgressEventArgs> progressCallback, EventHandler<TaskFinishEventArgs> finishedCallback, string InstallPath)

@@ -597,7 +597,7 @@ namespace Kingdee.K3.Setup.Fx
             else if (!CurrentSteps.IsFirst)
             {
                 // This checks the last task of the previous step, which is where the cursor ends
-                // up. CanGoPrevious checks that step's first task instead.
+                // up; CanGoPrevious checks the same task.
                 if (CurrentSteps.Previous.SetupTasks.Last.Repeatable)
                 {
                     CurrentSteps.CurrentAction.SetupTasks.CurrentAction.ResetStatus();
@@ -679,7 +679,7 @@ namespace Kingdee.K3.Setup.Fx
                 else if (!CurrentTask.Repeatable)
                     return false;
                 else if(CurrentSteps.CurrentAction.SetupTasks.IsFirst)
-                return CurrentSteps.Previous.SetupTasks.First.Repeatable;
+                return CurrentSteps.Previous.SetupTasks.Last.Repeatable;
                 return CurrentSteps.CurrentAction.SetupTasks.Previous.Repeatable;
             }
         }

@@ -490,12 +490,13 @@ namespace Kingdee.K3.Setup.Fx
 			StartSetupProcess(e.SetupType);
 		}
         /// <summary>
-        /// Checks the thread principal. This depends on the principal policy having made it a
-        /// WindowsPrincipal, otherwise the cast throws.
+        /// Checks the thread principal, after setting the domain's principal policy so that it is
+        /// a WindowsPrincipal.
         /// </summary>
         private bool IsAdministrator()
         {
             System.AppDomain Dom = System.Threading.Thread.GetDomain();
+            Dom.SetPrincipalPolicy(System.Security.Principal.PrincipalPolicy.WindowsPrincipal);
             System.Security.Principal.WindowsPrincipal wPrincipal =
                           (System.Security.Principal.WindowsPrincipal)System.Threading.Thread.CurrentPrincipal;
             return wPrincipal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);

@@ -183,12 +183,15 @@ namespace Kingdee.K3.Setup.Fx
                 {
                     if (this.IsValid && this.status != TaskState.Cancelled && this.status != TaskState.Completed)
                     {
-                        // Runs ImplDo, that is Do then AfterDo, synchronously; Running is assigned
-                        // after it returns.
+                        // Runs ImplDo, that is Do then AfterDo, synchronously. A finish reported
+                        // during Do stands; a task still Pending after it returns is Running.
                         this.currentState.Start();
 
-                        status = TaskState.Running;
-                        CurrentSession.Loger.Write(LogEntryReason.Info, string.Format("State change to:Running({0})", TaskName));
+                        if (status == TaskState.Pending)
+                        {
+                            status = TaskState.Running;
+                            CurrentSession.Loger.Write(LogEntryReason.Info, string.Format("State change to:Running({0})", TaskName));
+                        }
                     }
                 }
 
