@@ -143,17 +143,20 @@ namespace Kingdee.K3.Setup.Fx
             double lastSize = 0;
             foreach (KDFeature feature in package.GetAllFeatures())
             {
+                // Only the feature's own components: GetAllFeatures yields child features too, and
+                // RequireSpace would count them again.
+                long requireSpace = feature.Components.Sum(c => c.FileSize);
                 //卸载模块增加可用空间					
                 //先计算出又选中变未选中得部分，然后在计算第一次安装得空间
                 if (feature.BeInstalled && !feature.Selected)
                 {
-                    lastSize += feature.RequireSpace;
-                    disks.Add(installVolume, feature.RequireSpace * -1);
+                    lastSize += requireSpace;
+                    disks.Add(installVolume, requireSpace * -1);
                 }//安装模块需要占用硬盘空间
                 else if (!feature.BeInstalled && feature.Selected)
                 {
-                    nextSize += feature.RequireSpace;
-                    disks.Add(installVolume, feature.RequireSpace);
+                    nextSize += requireSpace;
+                    disks.Add(installVolume, requireSpace);
                 }
             }
             nextSize = Convert.ToDouble(nextSize) / 1048576;

@@ -217,7 +217,7 @@ namespace Kingdee.K3.Setup.Fx
             string iisrootdir = System.Environment.Is64BitOperatingSystem ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86) : System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
             string path = Path.Combine(iisrootdir, "InstallShield Installation Information");
             DirectoryInfo di = new DirectoryInfo(path);
-            if (di == null) return null;
+            if (!di.Exists) return null;
             // If several KD{product code} folders exist, the most recently written one is used.
             di = di.GetDirectories(string.Format("KD{{{0}}}", msi.ProductCode)).OrderByDescending(t => t.LastWriteTime).FirstOrDefault();
             if (di == null) return null;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using Microsoft.WindowsInstaller;
 using Xunit;
 
@@ -75,6 +76,45 @@ namespace Kingdee.K3.Setup.Fx.Tests
         }
 
         [Fact]
+        public void InstalledProductReadsItsExtensionPackageFromTheInstalledCopy()
+        {
+            var session = Sessions.New();
+            using (var setup = new SampleSetup())
+            {
+                string installDir = Path.Combine(setup.Folder, "Installed");
+                Directory.CreateDirectory(Path.Combine(installDir, "Reports"));
+                File.WriteAllText(Path.Combine(installDir, "Reports", "report.rpt"), "report");
+                var config = (KDPackageConfig)setup.Config.MSIPackages[0];
+                config.ProductCode = Guid.NewGuid().ToString();
+                string copy = Path.GetFullPath(Path.Combine("InstallShield Installation Information", "KD{" + config.ProductCode + "}"));
+                RegistryHelper.Write(RegistryHive.LocalMachine, RegistryView.Default, ConstTable.Registry.Subkey, ConstTable.Registry.InstallPath, installDir);
+                try
+                {
+                    KDProduct product = KDProduct.LoadProduct(setup.Config, session);
+                    Assert.Empty(product.KDPackages);
+                    Assert.Single(product.MSIPackages);
+
+                    Directory.CreateDirectory(Path.Combine(copy, setup.Name, "Ext"));
+                    File.Copy(Path.Combine(setup.Folder, "Ext.xml"), Path.Combine(copy, setup.Name, "Ext.xml"));
+                    File.Copy(Path.Combine(setup.Folder, "Ext", "report.rpt"), Path.Combine(copy, setup.Name, "Ext", "report.rpt"));
+                    var kd = (KDPackage)KDProduct.LoadProduct(setup.Config, session).KDPackages.Single();
+
+                    Assert.True(kd.BeInstalled);
+                    Assert.Equal(installDir, kd.InstallDirectory);
+                    Assert.True(kd.GetAllFeatures().First().BeInstalled);
+                    File.Delete(Path.Combine(installDir, "Reports", "report.rpt"));
+                    Assert.False(KDProduct.LoadProduct(setup.Config, session).KDPackages.Single().GetAllFeatures().First().BeInstalled);
+                }
+                finally
+                {
+                    RegistryHelper.DeleteKey(RegistryHive.LocalMachine, RegistryView.Default, ConstTable.Registry.Subkey, ConstTable.Registry.InstallPath);
+                    if (Directory.Exists(copy)) Directory.Delete(copy, true);
+                    if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(copy)).Any()) Directory.Delete(Path.GetDirectoryName(copy));
+                }
+            }
+        }
+
+        [Fact]
         public void ExtensionPackageIsInstalledAndRemoved()
         {
             var session = Sessions.New();
@@ -113,7 +153,7 @@ namespace Kingdee.K3.Setup.Fx.Tests
                 DiskInfo disk = product.GetDisksInfo().disks.Values.Single();
 
                 Assert.Equal(Path.GetPathRoot(setup.Folder), disk.VolumeName);
-                Assert.Equal(1800 + 300 + 200 + 6, disk.RequiredSize);
+                Assert.Equal(1500 + 300 + 200 + 6, disk.RequiredSize);
                 Assert.True(disk.Available);
             }
         }
