@@ -90,8 +90,8 @@ namespace Kingdee.K3.Setup.Fx
 		/// <returns></returns>
 		public int GetHashCode(object obj)
 		{
-			// The hash comes from the object itself, not from Seq.
-			return obj.GetHashCode();
+			// The hash comes from Seq, as Equals does.
+			return (obj as AbstractPackage).Seq.GetHashCode();
 		}
 
 		/// <summary>

@@ -15,10 +15,10 @@ namespace Kingdee.K3.Setup.Fx
             if (arguments.Contains("/q"))
             {
                 this.Quiet = true;
-                // The token right after /q is always taken as the property file. Without one,
-                // SetupProperites.xml in the base directory is used.
+                // The token right after /q is taken as the property file unless it is the /u or
+                // /g switch. Without one, SetupProperites.xml in the base directory is used.
                 int index = arguments.IndexOf("/q") + 1;
-                if (arguments.Count() > index)
+                if (arguments.Count() > index && arguments[index] != "/u" && arguments[index] != "/g")
                 {
                     this.SetupPropFile = arguments[index];
                 }

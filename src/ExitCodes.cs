@@ -18,6 +18,6 @@ namespace Kingdee.K3.Setup.Fx
         /// <summary>
         /// 必需安MSI
         /// </summary>
-        public const uint RequiredMSI = 18002;
+        public const uint RequiredMSI = 18003;
     }
 }

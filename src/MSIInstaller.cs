@@ -221,7 +221,8 @@ namespace Kingdee.K3.Setup.Fx
                                                 // Polls every 500 ms until the download reports
                                                 // completion, returning Cancel to the installer as
                                                 // soon as a cancel is requested, including one that
-                                                // arrives after the download has finished.
+                                                // arrives after the download has finished, else
+                                                // Retry so that the installer reads the file.
                                                 while (!DownloadCompleted)
                                                 {
                                                     if (installer.CancelPending)
@@ -234,6 +235,7 @@ namespace Kingdee.K3.Setup.Fx
                                                 {
                                                     return MessageResult.Cancel;
                                                 }
+                                                return MessageResult.Retry;
                                             }
                                         }
                                     }

@@ -78,7 +78,10 @@ namespace Kingdee.K3.Setup.Fx
                     // 1602 is the Windows Installer code for a user cancel. It is reported as a
                     // cancelled finish, not as an error.
                     if (ex.ErrorCode == 1602)
-                        finishedCallback(session, new TaskFinishEventArgs(true, "MSIPackage"));
+                    {
+                        if (finishedCallback != null)
+                            finishedCallback(session, new TaskFinishEventArgs(true, "MSIPackage"));
+                    }
                     else
                     {
                         session.Loger.Write(LogEntryReason.Error,string.Format("InstallMSIPackage:{0},{1}",ex.ToString(),ex.StackTrace.ToString()));
@@ -209,7 +212,7 @@ namespace Kingdee.K3.Setup.Fx
                     }
                     if (restEvent != null)
                     {
-                        // The event is signalled only after a successful uninstall, once
+                        // After a successful uninstall the event is signalled once
                         // finishedCallback has run.
                         restEvent.Set();
                     }
@@ -218,9 +221,11 @@ namespace Kingdee.K3.Setup.Fx
                 {
                     // Installer errors are stored as exit codes, not rethrown, so the failure
                     // handler below does not run for them. Math.Abs keeps the uint cast from a
-                    // negative code.
+                    // negative code. The event is signalled so that a waiting caller reads it.
                     session.msiExitCode = (uint)Math.Abs(ex.ErrorCode);
                     ExceptionHandler.HandleEx(session, ex);
+                    if (restEvent != null)
+                        restEvent.Set();
                 }
 
             }, (ex) =>

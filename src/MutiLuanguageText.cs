@@ -59,14 +59,14 @@ namespace Kingdee.K3.Setup.Fx
             if( SetupSession.Current != null)
                 dicts.TryGetValue(SetupSession.Current.CurrentCulture.LCID.ToString(), out value);
 
-            // A missing LCID leaves value null. A stored empty text also falls back when entries
-            // exist. The fallback is whichever entry the dictionary enumerates first.
-            if (value == null || (value == "" && dicts.Count > 0))
+            // A missing LCID leaves value null. A missing or empty text falls back when entries
+            // exist, to whichever entry the dictionary enumerates first; with none it is "".
+            if (string.IsNullOrEmpty(value) && dicts.Count > 0)
             {
                 value = dicts.First().Value;
             }
 
-            return value;
+            return value ?? "";
         }
 
         /// <summary>

@@ -26,7 +26,9 @@ namespace Kingdee.K3.Setup.Fx
         {
             using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
             {
-                key2.CreateSubKey(subkey);
+                using (key2.CreateSubKey(subkey))
+                {
+                }
             }
             // Always returns true; any failure surfaces as an exception from the registry calls.
             return true;
@@ -77,7 +79,10 @@ namespace Kingdee.K3.Setup.Fx
             using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
             {
                 // Opens the key read-only, so this only tests existence, not write access.
-                return (key2.OpenSubKey(subkey) != null);
+                using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                {
+                    return (key3 != null);
+                }
             }
         }
 
@@ -152,6 +157,7 @@ namespace Kingdee.K3.Setup.Fx
                 key3.SetValue(KeyName, Value, kind);
                 // Flushing makes the value persist before the method returns.
                 key3.Flush();
+                key3.Close();
                 key2.Flush();
                 return true;
             }

@@ -31,7 +31,7 @@ namespace Kingdee.K3.Setup.Fx
         public static void SaveObjectToXml(string file, object value)
         {
             string dir = Path.GetDirectoryName(file);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
             string path = file;

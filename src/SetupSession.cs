@@ -857,6 +857,7 @@ namespace Kingdee.K3.Setup.Fx
             Loger.Write(LogEntryReason.Info, "End Setup Session...");
             Loger.StopSetupLogging(false);
             MSILoger.StopWindowsInstallerLog(false);
+            UpgradeLogger.StopSetupLogging(false);
         }
 
 
@@ -894,7 +895,7 @@ namespace Kingdee.K3.Setup.Fx
             if (!File.Exists(realfile)) throw new FileNotFoundException(realfile);
             string realExt = Path.GetExtension(realfile);
             string realFileName = Path.GetFileNameWithoutExtension(realfile);
-            string realFullName = Path.Combine(Path.GetDirectoryName(realfile), GetEULAFileName(CurrentCulture));
+            string realFullName = Path.Combine(Path.GetDirectoryName(realfile), GetEULAFileName(CurrentCulture).Replace("EULA", realFileName));
 
             if (File.Exists(realFullName))
                 return realFullName;

@@ -23,9 +23,8 @@ namespace Kingdee.K3.Setup.Fx
             string bakPath = string.Format("{0}", DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss"));
             foreach (string f in Directory.GetFiles(upgrade))
             {
-                // The target path swaps the upgrade prefix for appDir. upgrade must be spelled as
-                // GetFiles returns it, and a trailing backslash on appDir is dropped.
-                string target = f.Replace(upgrade, appDir.TrimEnd('\\'));
+                // The target is the file of the same name in appDir.
+                string target = Path.Combine(appDir, Path.GetFileName(f));
                 if (!File.Exists(target))
                 {
                     if (updated)

@@ -19,7 +19,7 @@ namespace Kingdee.K3.Setup.Fx
             "K3CloudGuardService"
         };
         /// <summary>
-        /// Stops each listed service that is running, waiting up to 15 seconds for each. If one
+        /// Stops each listed service that is running, waiting up to the timeout for each. If one
         /// does not reach Stopped in time, WaitForStatus throws a TimeoutException and the rest are
         /// not stopped.
         /// </summary>
@@ -30,18 +30,20 @@ namespace Kingdee.K3.Setup.Fx
             {
                 if (svectr.Status == ServiceControllerStatus.Running)
                 {
-                    StopService(svectr.ServiceName, 15000);
+                    StopService(svectr.ServiceName, timeoutMillisecond);
                 }
             }
         }
 
         internal static void StartService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
-            TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+            using (ServiceController service = new ServiceController(serviceName))
+            {
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-            service.Start();
-            service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                service.Start();
+                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+            }
         }
 
         /// <summary>
@@ -50,11 +52,13 @@ namespace Kingdee.K3.Setup.Fx
         /// </summary>
         internal static void StopService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
-            TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+            using (ServiceController service = new ServiceController(serviceName))
+            {
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-            service.Stop();
-            service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+            }
         }
 
         /// <summary>
@@ -62,20 +66,22 @@ namespace Kingdee.K3.Setup.Fx
         /// </summary>
         internal static void RestartService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
-            int millisec1 = Environment.TickCount;
-            TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+            using (ServiceController service = new ServiceController(serviceName))
+            {
+                int millisec1 = Environment.TickCount;
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-            service.Stop();
-            service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
-            // count the rest of the timeout
-            int millisec2 = Environment.TickCount;
-            // With a 30000 ms budget and a stop taking 12000 ms, the start may wait 18000 ms.
-            timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
+                // count the rest of the timeout
+                int millisec2 = Environment.TickCount;
+                // With a 30000 ms budget and a stop taking 12000 ms, the start may wait 18000 ms.
+                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
 
-            service.Start();
-            service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                service.Start();
+                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+            }
         }
     }
 }

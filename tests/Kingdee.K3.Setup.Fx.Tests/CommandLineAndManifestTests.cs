@@ -21,6 +21,7 @@ namespace Kingdee.K3.Setup.Fx.Tests
             Assert.Equal("props.xml", quiet.SetupPropFile);
             Assert.False(quiet.Unistall || quiet.Upgrade);
             Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SetupProperites.xml"), Parse("/q").SetupPropFile);
+            Assert.Equal(Parse("/q").SetupPropFile, Parse("/q", "/u").SetupPropFile);
             Assert.True(Parse("/u").Unistall);
             Assert.False(Parse("/u").Quiet);
             Assert.True(Parse("/g").Upgrade);

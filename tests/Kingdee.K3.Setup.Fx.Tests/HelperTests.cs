@@ -61,6 +61,9 @@ namespace Kingdee.K3.Setup.Fx.Tests
                 Assert.Equal("added", File.ReadAllText(Path.Combine(app, "added.dll")));
                 Assert.Equal("old", File.ReadAllText(Path.Combine(Directory.GetDirectories(backup).Single(), "newer.dll")));
                 Assert.Equal(new[] { "added.dll" }, Directory.GetFiles(upgrade).Select(Path.GetFileName));
+                Write(Path.Combine(upgrade, "late.dll"), "late", now);
+                Assert.True(UpgradeHelper.CheckUpdate(upgrade + Path.DirectorySeparatorChar, app, backup, true));
+                Assert.Equal("late", File.ReadAllText(Path.Combine(app, "late.dll")));
 
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", UpgradeHelper.BuildHashCode(Write(Path.Combine(root, "abc"), "abc", now)));
             }
@@ -93,6 +96,16 @@ namespace Kingdee.K3.Setup.Fx.Tests
                 Directory.Delete(Path.GetDirectoryName(file), true);
             }
             Assert.Throws<FileNotFoundException>(() => Serializer.ReadXmlToObject<SetupStepConfig>(file));
+            string plain = Path.GetFileName(Path.GetDirectoryName(file)) + ".xml";
+            try
+            {
+                Serializer.SaveObjectToXml(plain, step);
+                Assert.Equal(20, Serializer.ReadXmlToObject<SetupStepConfig>(plain).Weight);
+            }
+            finally
+            {
+                File.Delete(plain);
+            }
 
             string xml = Serializer.SerializeToXml(step);
             Assert.Contains("StepName=\"Prepare\"", xml);

@@ -71,20 +71,23 @@ namespace Kingdee.K3.Setup.Fx.Tests
         }
 
         [Fact]
-        public void EulaFileFollowsTheCulture()
+        public void EulaAndReleaseNotesFollowTheCulture()
         {
             SetupSession session = Sessions.New();
             string folder = Path.Combine(Path.GetTempPath(), "KDSetupTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
-                File.WriteAllText(Path.Combine(folder, "eula.htm"), "");
+                File.WriteAllText(Path.Combine(folder, "EULA.htm"), "");
                 File.WriteAllText(Path.Combine(folder, "EULA.zh-CN.htm"), "");
-                session.EULAFile = Path.Combine(folder, "eula.htm");
+                File.WriteAllText(Path.Combine(folder, "releasenotes.htm"), "");
+                session.EULAFile = Path.Combine(folder, "EULA.htm");
+                session.ReleaseNotesFile = Path.Combine(folder, "releasenotes.htm");
 
                 Assert.Equal(Path.Combine(folder, "EULA.zh-CN.htm"), session.EULAFile);
+                Assert.Equal(Path.Combine(folder, "releasenotes.htm"), session.ReleaseNotesFile);
                 session.ChangeCulture(3076);
-                Assert.Equal(Path.Combine(folder, "eula.htm"), session.EULAFile);
+                Assert.Equal(Path.Combine(folder, "EULA.htm"), session.EULAFile);
                 session.EULAFile = Path.Combine(folder, "missing.htm");
                 Assert.Throws<FileNotFoundException>(() => session.EULAFile);
             }
