@@ -129,7 +129,7 @@ namespace Kingdee.K3.Setup.Fx
                         }
                         // Integer division truncates, and the last item always reaches exactly
                         // 100.
-                        ReportProgress((int)((i * 100) / (result.Count)));
+                        ReportProgress(i * 100 / result.Count);
                         i++;
                     }
                 }

@@ -159,8 +159,8 @@ namespace Kingdee.K3.Setup.Fx
                     disks.Add(installVolume, requireSpace);
                 }
             }
-            nextSize = Convert.ToDouble(nextSize) / 1048576;
-            lastSize = Convert.ToDouble(lastSize) / 1048576;
+            nextSize = nextSize / 1048576;
+            lastSize = lastSize / 1048576;
             return disks;
         }
 

@@ -98,9 +98,9 @@ namespace Kingdee.K3.Setup.Fx
                 InstallMessage messageType2 = InstallMessage.FatalExit;
 
                 // The message is the top byte of the integer. (Shifted into place)
-                messageType2 = (InstallMessage)(messageBits & (uint)0xFF000000);
+                messageType2 = (InstallMessage)(messageBits & 0xFF000000);
                 // Chop off the message type, simplifies the switch statement that follows.
-                messageBits = messageBits & (uint)0x00FFFFFF;
+                messageBits = messageBits & 0x00FFFFFF;
 
                 StringBuilder messageString = new StringBuilder();
                 StringBuilder messageLogString = new StringBuilder();
@@ -147,15 +147,15 @@ namespace Kingdee.K3.Setup.Fx
                             // Example: a flags value of 0x0134 gives default button 0x100
                             // (Button2), icon 0x30 and buttons 0x4; each field is masked out after
                             // it is read so the next mask sees only its own bits.
-                            defButton = ((MessageBoxDefaultButton)(messageBits & (uint)0x00000F00));
-                            messageBits = messageBits & (uint)0xFFFFF0FF;
+                            defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
+                            messageBits = messageBits & 0xFFFFF0FF;
 
                             MessageBoxIcon icon = MessageBoxIcon.None;
-                            icon = ((MessageBoxIcon)(messageBits & (uint)0x000000F0));
-                            messageBits = messageBits & (uint)0xFFFFFF0F;
+                            icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
+                            messageBits = messageBits & 0xFFFFFF0F;
 
                             MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            buttons = (MessageBoxButtons)(messageBits & (uint)0x0000000F);
+                            buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
 
                             string recRecStr = record.ToString();
                             if (!string.IsNullOrEmpty(recRecStr))
@@ -287,15 +287,15 @@ namespace Kingdee.K3.Setup.Fx
                             // Same bit layout as in the Error case: default button, icon, then
                             // button set.
                             MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
-                            defButton = ((MessageBoxDefaultButton)(messageBits & (uint)0x00000F00));
-                            messageBits = messageBits & (uint)0xFFFFF0FF;
+                            defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
+                            messageBits = messageBits & 0xFFFFF0FF;
 
                             MessageBoxIcon icon = MessageBoxIcon.None;
-                            icon = ((MessageBoxIcon)(messageBits & (uint)0x000000F0));
-                            messageBits = messageBits & (uint)0xFFFFFF0F;
+                            icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
+                            messageBits = messageBits & 0xFFFFFF0F;
 
                             MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            buttons = (MessageBoxButtons)(messageBits & (uint)0x0000000F);
+                            buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
 
                             messageLogString.Append(record.ToString());
                             if (messageLogString.Length > 0)

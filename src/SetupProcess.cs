@@ -173,7 +173,7 @@ namespace Kingdee.K3.Setup.Fx
                             // A cancelled task moves back one task and cancels it, so the
                             // cancellation runs backwards through every completed task. Finished
                             // is raised as cancelled only when the very first task is reached.
-                            if (!(action as SetupTaskBase)
+                            if (!action
                                     .ParentStep
                                     .ParentProcess
                                     .CancelPreviousTaskImpl())
@@ -185,7 +185,7 @@ namespace Kingdee.K3.Setup.Fx
                         {
                             // DoNextTaskImpl returns false after the last task of the last step,
                             // and Finished is raised once then.
-                            if (!(action as SetupTaskBase).ParentStep.ParentProcess.DoNextTaskImpl())
+                            if (!action.ParentStep.ParentProcess.DoNextTaskImpl())
                             {
                                 EventHandlerHelper.Fire(ret.Finished, ret, new TaskFinishEventArgs(false, "MSIPackage"));
                             }

@@ -374,7 +374,7 @@ namespace Kingdee.K3.Setup.Fx
             
             // The product's culture is updated only when the user changed the language after the
             // session started.
-            if(orignCultureID != this.CurrentCulture.LCID) ((IChangeCulture)workflow.Product).ChangeCulture(CurrentCulture);
+            if(orignCultureID != this.CurrentCulture.LCID) workflow.Product.ChangeCulture(CurrentCulture);
             //Very important 初始化安装向导安装、卸载
 
             this.SetupType = e.SetupType;
@@ -615,7 +615,7 @@ namespace Kingdee.K3.Setup.Fx
                         // checked.
                         if (setupType == ProcessType.SetupNew)
                         {
-                            if (((KDPackage)workflow.Product.KDPackages.FirstOrDefault()).GetAllFeatures().Where(t => t.Selected && t.FeatureName.Equals("Management_WebSite", StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
+                            if (workflow.Product.KDPackages.FirstOrDefault().GetAllFeatures().Where(t => t.Selected && t.FeatureName.Equals("Management_WebSite", StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
                             {
                                 openEnable = false;
                             }
