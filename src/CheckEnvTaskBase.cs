@@ -90,7 +90,6 @@ namespace Kingdee.K3.Setup.Fx
             if (this.ErrorIndices == null) this.ErrorIndices = new List<int>();
             else this.ErrorIndices.Clear();
             List<CheckEnvBase> list = CheckList;
-            int count = list.Count;
             List<CheckEnvItemBase> items = new List<CheckEnvItemBase>();
             bool v = true;
             int i = 0;

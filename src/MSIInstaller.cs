@@ -95,10 +95,8 @@ namespace Kingdee.K3.Setup.Fx
                 // The low 24 bits carry MessageBox flags: buttons in bits 0-3, icon in bits 4-7,
                 // default button in bits 8-11; the top byte holds the message kind.
                 uint messageBits = (uint)messageType;
-                InstallMessage messageType2 = InstallMessage.FatalExit;
-
                 // The message is the top byte of the integer. (Shifted into place)
-                messageType2 = (InstallMessage)(messageBits & 0xFF000000);
+                InstallMessage messageType2 = (InstallMessage)(messageBits & 0xFF000000);
                 // Chop off the message type, simplifies the switch statement that follows.
                 messageBits = messageBits & 0x00FFFFFF;
 
@@ -143,19 +141,16 @@ namespace Kingdee.K3.Setup.Fx
                                 return MessageResult.None;
                             }
 
-                            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
                             // Example: a flags value of 0x0134 gives default button 0x100
                             // (Button2), icon 0x30 and buttons 0x4; each field is masked out after
                             // it is read so the next mask sees only its own bits.
-                            defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
+                            MessageBoxDefaultButton defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
                             messageBits = messageBits & 0xFFFFF0FF;
 
-                            MessageBoxIcon icon = MessageBoxIcon.None;
-                            icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
+                            MessageBoxIcon icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
                             messageBits = messageBits & 0xFFFFFF0F;
 
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
+                            MessageBoxButtons buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
 
                             string recRecStr = record.ToString();
                             if (!string.IsNullOrEmpty(recRecStr))
@@ -286,16 +281,13 @@ namespace Kingdee.K3.Setup.Fx
 
                             // Same bit layout as in the Error case: default button, icon, then
                             // button set.
-                            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
-                            defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
+                            MessageBoxDefaultButton defButton = ((MessageBoxDefaultButton)(messageBits & 0x00000F00));
                             messageBits = messageBits & 0xFFFFF0FF;
 
-                            MessageBoxIcon icon = MessageBoxIcon.None;
-                            icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
+                            MessageBoxIcon icon = ((MessageBoxIcon)(messageBits & 0x000000F0));
                             messageBits = messageBits & 0xFFFFFF0F;
 
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
+                            MessageBoxButtons buttons = (MessageBoxButtons)(messageBits & 0x0000000F);
 
                             messageLogString.Append(record.ToString());
                             if (messageLogString.Length > 0)
@@ -357,8 +349,7 @@ namespace Kingdee.K3.Setup.Fx
                                 {
                                     return MessageResult.Ignore;
                                 }
-                                string mess = string.Empty;
-                                UserPromptEventArgs evp = new UserPromptEventArgs(mess, System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+                                UserPromptEventArgs evp = new UserPromptEventArgs(string.Empty, System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                                 MessageBoxResult retB = (MessageBoxResult)CurrentSession.ShowUserPrompt(evp);
                                 switch (retB)
                                 {
@@ -424,8 +415,7 @@ namespace Kingdee.K3.Setup.Fx
                                     // leaves the choice to the installer.
                                     return MessageResult.None;
                                 }
-                                string mess = string.Empty;
-                                UserPromptEventArgs evp = new UserPromptEventArgs(mess, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+                                UserPromptEventArgs evp = new UserPromptEventArgs(string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                                 MessageBoxResult retB = (MessageBoxResult)CurrentSession.ShowUserPrompt(evp);
                                 switch (retB)
                                 {
@@ -589,9 +579,7 @@ namespace Kingdee.K3.Setup.Fx
                         case (int)ProgressMessageType.ProgressReport:
                             if (this.inProgress)
                             {
-                                int tempProgress = record.IntegerData[2];
-
-                                this.CurrentProgressTicks += tempProgress;
+                                this.CurrentProgressTicks += record.IntegerData[2];
                                 determineProgress(this.CurrentProgressTicks, this.ExpectedTotalProgressTicks, this.ForwardProgress);
                             }
                             break;
@@ -715,11 +703,9 @@ namespace Kingdee.K3.Setup.Fx
                 // "2052.mst".
                 paras.Append(" TRANSFORMS = " + GetMSILanuageKey(package.INSTALLUILANGUAGE.Value) + ".mst");
             }
-            string MSIFilePath = package.MSIPath;
-
             SetupSession.Current.Loger.Write(LogEntryReason.Info ,string.Format("Begin to install MSI[{0}] Args: {1}",package.MSIPath, paras.ToString()));
 
-            Installer.InstallProduct(MSIFilePath, paras.ToString(), out errorCode);
+            Installer.InstallProduct(package.MSIPath, paras.ToString(), out errorCode);
         }
 
         /// <summary>

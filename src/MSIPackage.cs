@@ -55,11 +55,10 @@ namespace Kingdee.K3.Setup.Fx
 		/// <returns></returns>
 		public static MSIPackage ReLoadFrom(MSIPackageConfig msi, SetupSession session)
 		{
-			MSIPackage package = null;
 			// The package is always read from the setup directory with the current culture, even
 			// if the product is already installed. This is unlike LoadFrom.
 			var msiPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, msi.File);
-			package = LoadFromFile(msiPath, session.CurrentCulture.LCID);
+			var package = LoadFromFile(msiPath, session.CurrentCulture.LCID);
 			package.SupportedCPUs = msi.SupportedCPUs;
 			package.SupportedLCIDs = msi.SupportedLCIDs;
 			package.SupportedOSes = msi.SupportedOSes;

@@ -17,9 +17,7 @@ namespace Kingdee.K3.Setup.Fx
             if (string.IsNullOrEmpty(typename))
                 throw new ArgumentNullException("type name");
 
-            var type = cache.GetOrAdd(typename, name => Type.GetType(name));
-
-            return type;
+            return cache.GetOrAdd(typename, name => Type.GetType(name));
 
         }
     }

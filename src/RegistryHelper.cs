@@ -11,7 +11,6 @@ namespace Kingdee.K3.Setup.Fx
         {
             // The view follows the operating system, not the process, so a 32-bit installer on
             // 64-bit Windows still reaches the native 64-bit registry instead of being redirected.
-            view = RegistryView.Registry32;
             if (Environment.Is64BitOperatingSystem)
             {
                 view = RegistryView.Registry64;

@@ -34,12 +34,10 @@ namespace Kingdee.K3.Setup.Fx
             if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
-            string path = file;
-
             XmlWriterSettings setting = new XmlWriterSettings();
             setting.Indent = true;
 
-            using (XmlWriter writer = XmlWriter.Create(path, setting))
+            using (XmlWriter writer = XmlWriter.Create(file, setting))
             {
                 XmlSerializer Serializer = new XmlSerializer(value.GetType());
                 Serializer.Serialize(writer, value);

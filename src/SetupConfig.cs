@@ -277,8 +277,7 @@ namespace Kingdee.K3.Setup.Fx
         {
             get
             {
-                System.Type stepType = ReflactorHelper.GetType(StepType);
-                return stepType;
+                return ReflactorHelper.GetType(StepType);
             }
         }
 
@@ -301,8 +300,7 @@ namespace Kingdee.K3.Setup.Fx
         {
             get
             {
-                System.Type taskType = ReflactorHelper.GetType(SetupTaskType);
-                return taskType;
+                return ReflactorHelper.GetType(SetupTaskType);
             }
         }
 

@@ -20,7 +20,7 @@ namespace Kingdee.K3.Setup.Fx
             if (!Directory.Exists(upgrade) || Directory.GetFiles(upgrade).Count() == 0) return false;
             // One backup folder per call, named by the start time in the form yyyy-MM-dd_HH_mm_ss,
             // so all files replaced in one run sit together.
-            string bakPath = string.Format("{0}", DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss"));
+            string bakPath = DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss");
             foreach (string f in Directory.GetFiles(upgrade))
             {
                 // The target is the file of the same name in appDir.
