@@ -518,7 +518,7 @@ namespace Kingdee.K3.Setup.Fx
                 }
                 else {
                     Loger.Write(LogEntryReason.Info, "MSI is busy,exit setup");
-                    msiExitCode = 18001;
+                    msiExitCode = ExitCodes.MSIServiceIsBusy;
                     mainWindow.CloseWindow();
                     return;
                 }
