@@ -91,7 +91,7 @@ namespace Kingdee.K3.Setup.Fx
             else this.ErrorIndices.Clear();
             List<CheckEnvBase> list = CheckList;
             List<CheckEnvItemBase> items = new List<CheckEnvItemBase>();
-            bool v = true;
+            bool allValid = true;
             int i = 0;
             List<CheckEnvItemBase> tepItems = new List<CheckEnvItemBase>();
             foreach (CheckEnvBase b in list)
@@ -110,14 +110,14 @@ namespace Kingdee.K3.Setup.Fx
                         items.Add(item);
                     }
                 }
-                v &= t.isVaild;
+                allValid &= t.isVaild;
                 if(!t.isVaild) this.ErrorIndices.Add(i);
                 i++;
                 this.ReportProgress(this, new ProgressEventArgs(100, string.Format("结束检查{0}安装条件", t.Name), "MSIPackage"));
                 t.ReportProgress(100);
             }
             this.IsRuning = false;
-            this.isValid = v;
+            this.isValid = allValid;
             this.UnValidCheckItems = items;
             AfterCheck(items);
         }

@@ -96,14 +96,14 @@ namespace Kingdee.K3.Setup.Fx
                 // default button in bits 8-11; the top byte holds the message kind.
                 uint messageBits = (uint)messageType;
                 // The message is the top byte of the integer. (Shifted into place)
-                InstallMessage messageType2 = (InstallMessage)(messageBits & 0xFF000000);
+                InstallMessage installMessage = (InstallMessage)(messageBits & 0xFF000000);
                 // Chop off the message type, simplifies the switch statement that follows.
                 messageBits = messageBits & 0x00FFFFFF;
 
                 StringBuilder messageString = new StringBuilder();
                 StringBuilder messageLogString = new StringBuilder();
 
-                switch (messageType2)
+                switch (installMessage)
                 {
                     case InstallMessage.FatalExit:
                         {
@@ -372,17 +372,17 @@ namespace Kingdee.K3.Setup.Fx
                             if (record.FieldCount >= 2)
                             {
                                 string[] processNameArray = record.StringData[1].Split(new char[] { ',' });
-                                string[] appString1 = record.StringData[2].Split(new char[] { ',' });
-                                for (int n = 0; n < appString1.Length; n++)
+                                string[] appNameArray = record.StringData[2].Split(new char[] { ',' });
+                                for (int n = 0; n < appNameArray.Length; n++)
                                 {
                                     string tempString = String.Empty;
                                     if (processNameArray.Length > n)
                                     {
-                                        tempString = string.Format(Kingdee.K3.Setup.Fx.Resourse.Strings.KDSetup_WindowsInstallerPackage_InstallMessageRMFilesInUse_Format, appString1[n], processNameArray[n]);
+                                        tempString = string.Format(Kingdee.K3.Setup.Fx.Resourse.Strings.KDSetup_WindowsInstallerPackage_InstallMessageRMFilesInUse_Format, appNameArray[n], processNameArray[n]);
                                     }
                                     else
                                     {
-                                        tempString = appString1[n];
+                                        tempString = appNameArray[n];
                                     }
                                     messageLogString.AppendLine(tempString);
                                     if (messageString.Length > 0 && n > 0)

@@ -254,7 +254,7 @@ namespace Kingdee.K3.Setup.Fx
 
         public static InstallCost[] GetTotalCost(this SetupSession session, MSIPackage package)
         {
-            Session session2 = null;
+            Session installerSession = null;
             if (package.BeInstalled)
             {
                 // The product code is wrapped in braces to give the braced GUID form used for
@@ -262,9 +262,9 @@ namespace Kingdee.K3.Setup.Fx
                 string productCode = "{" + package.ProductCode.ToString() + "}";
                 // An installed product is costed from its registered installation, not from the
                 // package file.
-                using (session2 = Installer.OpenProduct(productCode))
+                using (installerSession = Installer.OpenProduct(productCode))
                 {
-                    return session2.GetTotalCost();
+                    return installerSession.GetTotalCost();
                 }
                
             }
@@ -274,9 +274,9 @@ namespace Kingdee.K3.Setup.Fx
                 // using blocks dispose the session before the database.
                 using (Database database = Installer.OpenDatabase(package.MSIPath, DatabaseOpenMode.ReadOnly))
                 {
-                    using (session2 = Installer.OpenPackage(database, false))
+                    using (installerSession = Installer.OpenPackage(database, false))
                     {
-                        return session2.GetTotalCost();
+                        return installerSession.GetTotalCost();
                     }
                 }
             }

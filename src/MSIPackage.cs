@@ -32,7 +32,7 @@ namespace Kingdee.K3.Setup.Fx
 		/// </summary>
 		/// <param name="productCode"></param>
 		/// <returns></returns>
-		private static MSIPackage LoadForm(string productCode)
+		private static MSIPackage LoadFromProduct(string productCode)
 		{
 			var package = new MSIPackage();
 			// The internal Windows Installer UI is switched off before the product is opened, so
@@ -115,7 +115,7 @@ namespace Kingdee.K3.Setup.Fx
 			// shown. Otherwise the package file is used.
 			if (DetermineIsInstalled(Installer.ProductState(productCode)))
 			{
-				package = LoadForm(productCode);
+				package = LoadFromProduct(productCode);
 			}
 			else
 			{

@@ -23,9 +23,9 @@ namespace Kingdee.K3.Setup.Fx
 
         public static bool CreateSubKey(RegistryHive key, string subkey)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
-                using (key2.CreateSubKey(subkey))
+                using (baseKey.CreateSubKey(subkey))
                 {
                 }
             }
@@ -35,17 +35,17 @@ namespace Kingdee.K3.Setup.Fx
 
         public static bool DeleteKey(RegistryHive key, RegistryView view, string subkey, string KeyName)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
-                using (RegistryKey key3 = key2.OpenSubKey(subkey, true))
+                using (RegistryKey targetKey = baseKey.OpenSubKey(subkey, true))
                 {
-                    if (key3 == null)
+                    if (targetKey == null)
                     {
                         return true;
                     }
                     // Passing false means a missing value does not throw, so a missing key and a
                     // missing value both count as success.
-                    key3.DeleteValue(KeyName, false);
+                    targetKey.DeleteValue(KeyName, false);
                     return true;
                 }
             }
@@ -58,15 +58,15 @@ namespace Kingdee.K3.Setup.Fx
 
         public static bool DeleteSubKeyTree(RegistryHive key, RegistryView view, string subkey)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
-                using (RegistryKey key3 = key2.OpenSubKey(subkey, true))
+                using (RegistryKey targetKey = baseKey.OpenSubKey(subkey, true))
                 {
                     // The existence check is needed because DeleteSubKeyTree throws when the
                     // subkey is absent, and deleting nothing should succeed.
-                    if (key3 != null)
+                    if (targetKey != null)
                     {
-                        key2.DeleteSubKeyTree(subkey);
+                        baseKey.DeleteSubKeyTree(subkey);
                     }
                     return true;
                 }
@@ -75,12 +75,12 @@ namespace Kingdee.K3.Setup.Fx
 
         public static bool ExistSubKey(RegistryHive key, string subkey)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
                 // Opens the key read-only, so this only tests existence, not write access.
-                using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                using (RegistryKey targetKey = baseKey.OpenSubKey(subkey))
                 {
-                    return (key3 != null);
+                    return (targetKey != null);
                 }
             }
         }
@@ -92,20 +92,20 @@ namespace Kingdee.K3.Setup.Fx
 
         public static T Read<T>(RegistryHive key, RegistryView view, string subkey, string KeyName, Func<object, T> reader)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
-                using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                using (RegistryKey targetKey = baseKey.OpenSubKey(subkey))
                 {
-                    object obj2;
-                    if (key3 == null)
+                    object value;
+                    if (targetKey == null)
                     {
                         return default(T);
                     }
                     // A null value means the value is absent, so the reader is never given null; a
                     // missing key or value yields default(T).
-                    if ((obj2 = key3.GetValue(KeyName)) != null)
+                    if ((value = targetKey.GetValue(KeyName)) != null)
                     {
-                        return reader(obj2);
+                        return reader(value);
                     }
                     return default(T);
                 }
@@ -121,16 +121,16 @@ namespace Kingdee.K3.Setup.Fx
         {
             try
             {
-                using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
                 {
-                    using (RegistryKey key3 = key2.OpenSubKey(subkey))
+                    using (RegistryKey targetKey = baseKey.OpenSubKey(subkey))
                     {
-                        if (key3 == null)
+                        if (targetKey == null)
                         {
                             return null;
                         }
                         // A value that exists but is not a string also yields null.
-                        return (key3.GetValue(KeyName) as string);
+                        return (targetKey.GetValue(KeyName) as string);
                     }
                 }
             }
@@ -145,19 +145,19 @@ namespace Kingdee.K3.Setup.Fx
         [SecurityPermission(SecurityAction.Demand)]
         public static bool Write(RegistryHive key, RegistryView view, string subkey, string KeyName, object Value, RegistryValueKind kind = RegistryValueKind.String)
         {
-            using (RegistryKey key2 = RegistryKey.OpenBaseKey(key, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(key, view))
             {
-                RegistryKey key3 = key2.OpenSubKey(subkey, true);
-                if (key3 == null)
+                RegistryKey targetKey = baseKey.OpenSubKey(subkey, true);
+                if (targetKey == null)
                 {
                     // Creates any missing intermediate keys and opens the new key writable.
-                    key3 = key2.CreateSubKey(subkey);
+                    targetKey = baseKey.CreateSubKey(subkey);
                 }
-                key3.SetValue(KeyName, Value, kind);
+                targetKey.SetValue(KeyName, Value, kind);
                 // Flushing makes the value persist before the method returns.
-                key3.Flush();
-                key3.Close();
-                key2.Flush();
+                targetKey.Flush();
+                targetKey.Close();
+                baseKey.Flush();
                 return true;
             }
         }

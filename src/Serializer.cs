@@ -39,8 +39,8 @@ namespace Kingdee.K3.Setup.Fx
 
             using (XmlWriter writer = XmlWriter.Create(file, setting))
             {
-                XmlSerializer Serializer = new XmlSerializer(value.GetType());
-                Serializer.Serialize(writer, value);
+                XmlSerializer serializer = new XmlSerializer(value.GetType());
+                serializer.Serialize(writer, value);
             }
         }
 

@@ -140,32 +140,32 @@ namespace Kingdee.K3.Setup.Fx
         /// that takes its parent step. Steps and tasks are appended in configuration order, and
         /// that order becomes the navigation order.
         /// </summary>
-        static SetupActionCollection<SetupStepBase> BuildSteps(List<SetupStepConfig> steps, SetupProcess ret)
+        static SetupActionCollection<SetupStepBase> BuildSteps(List<SetupStepConfig> steps, SetupProcess process)
         {
-            var actions = ret.BuildEmptySteps();
+            var actions = process.BuildEmptySteps();
 
-            foreach (var c in steps)
+            foreach (var stepConfig in steps)
             {
-                var f = new SetupActionWrapper<SetupStepBase>
+                var step = new SetupActionWrapper<SetupStepBase>
                 {
-                    Action = Activator.CreateInstance(c.Step, ret) as SetupStepBase,
-                    Weight = c.Weight,
+                    Action = Activator.CreateInstance(stepConfig.Step, process) as SetupStepBase,
+                    Weight = stepConfig.Weight,
                 };
                 // If the type does not derive from SetupStepBase, the "as" cast gives null and
                 // this assignment throws NullReferenceException.
-                f.Action.TaskName = c.StepName;
+                step.Action.TaskName = stepConfig.StepName;
 
-                foreach (var p in c.Tasks)
+                foreach (var taskConfig in stepConfig.Tasks)
                 {
-                    var q = new SetupActionWrapper<SetupTaskBase> { Action = Activator.CreateInstance(p.SetupTask, f.Action) as SetupTaskBase };
-                    q.Action.TaskName = p.TaskName;
-                    q.Action.Finished += (sender, e) =>
+                    var task = new SetupActionWrapper<SetupTaskBase> { Action = Activator.CreateInstance(taskConfig.SetupTask, step.Action) as SetupTaskBase };
+                    task.Action.TaskName = taskConfig.TaskName;
+                    task.Action.Finished += (sender, e) =>
                     {
                         var action = sender as SetupTaskBase;
                         // Each process type has its own cached collection, so finish events from
                         // tasks that are not current are ignored, as are events from other process
                         // types.
-                        if (action != ret.CurrentTask)
+                        if (action != process.CurrentTask)
                             return;
 
                         if (e.BeCancelled)
@@ -178,7 +178,7 @@ namespace Kingdee.K3.Setup.Fx
                                     .ParentProcess
                                     .CancelPreviousTaskImpl())
                             {
-                                EventHandlerHelper.Fire(ret.Finished, ret, new TaskFinishEventArgs(true, "MSIPackage"));
+                                EventHandlerHelper.Fire(process.Finished, process, new TaskFinishEventArgs(true, "MSIPackage"));
                             }
                         }
                         else
@@ -187,23 +187,23 @@ namespace Kingdee.K3.Setup.Fx
                             // and Finished is raised once then.
                             if (!action.ParentStep.ParentProcess.DoNextTaskImpl())
                             {
-                                EventHandlerHelper.Fire(ret.Finished, ret, new TaskFinishEventArgs(false, "MSIPackage"));
+                                EventHandlerHelper.Fire(process.Finished, process, new TaskFinishEventArgs(false, "MSIPackage"));
                             }
                         }
                     };
-                    q.Action.OnRuningChanged += (sender, e) =>
+                    task.Action.OnRuningChanged += (sender, e) =>
                     {
                         var action = sender as SetupTaskBase;
-                        if (action != ret.CurrentTask)
+                        if (action != process.CurrentTask)
                             return;
 
-                        EventHandlerHelper.Fire(ret.OnRuningChanged, action, e);
+                        EventHandlerHelper.Fire(process.OnRuningChanged, action, e);
                     };
-                    q.Weight = p.Weight;
-                    f.Action.SetupTasks.Append(q);
+                    task.Weight = taskConfig.Weight;
+                    step.Action.SetupTasks.Append(task);
                 }
 
-                actions.Append(f);
+                actions.Append(step);
             }
 
             return actions;
@@ -267,27 +267,27 @@ namespace Kingdee.K3.Setup.Fx
         {
             //获取系统默认语言
             // 操作系统模式.
-            string isOS = RegistryHelper.Read(RegistryHive.LocalMachine, "SYSTEM\\ControlSet001\\Control\\Nls\\Language", "Default");
+            string osLanguage = RegistryHelper.Read(RegistryHive.LocalMachine, "SYSTEM\\ControlSet001\\Control\\Nls\\Language", "Default");
 
             // With no value, this behaves as if the system language were simplified Chinese.
-            if (string.IsNullOrWhiteSpace(isOS)) isOS = "0804";
+            if (string.IsNullOrWhiteSpace(osLanguage)) osLanguage = "0804";
 
-            isOS = isOS.TrimStart('0').ToLowerInvariant();
+            osLanguage = osLanguage.TrimStart('0').ToLowerInvariant();
 
             int zhSimpleLcid = 2052, enUSLcid = 1033, zhHKLcid = 3076, zhTWLcid = 1028;
 
-            if (zhSimpleLcid.ToString("x").ToLowerInvariant().Equals(isOS))// 2052 HEX->804
+            if (zhSimpleLcid.ToString("x").ToLowerInvariant().Equals(osLanguage))// 2052 HEX->804
             {
                 //简体中文
                 return zhSimpleLcid;
             }
-            if (enUSLcid.ToString("x").ToLowerInvariant().Equals(isOS))
+            if (enUSLcid.ToString("x").ToLowerInvariant().Equals(osLanguage))
             {
                 // 1033 HEX->409
                 //英文
                 return enUSLcid;
             }
-            if (zhHKLcid.ToString("x").ToLowerInvariant().Equals(isOS) || zhTWLcid.ToString("x").ToLowerInvariant().Equals(isOS))
+            if (zhHKLcid.ToString("x").ToLowerInvariant().Equals(osLanguage) || zhTWLcid.ToString("x").ToLowerInvariant().Equals(osLanguage))
             {
                 // 3076 HEX->C04 
                 //繁体中文 台(中国) 2:中国台湾这个地区的繁体语言的LCID

@@ -126,7 +126,7 @@ namespace Kingdee.K3.Setup.Fx
 			}
 		}
 
-        private CultureInfo culture_3076 = new CultureInfo(1028);
+        private CultureInfo culture_1028 = new CultureInfo(1028);
         private CultureInfo culture_1033 = new CultureInfo(1033);
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Kingdee.K3.Setup.Fx
             switch (localedId)
             { 
                 case 1028:
-                    return culture_3076;
+                    return culture_1028;
                 case 3076:
                 case 2052:
                 case 1033:
@@ -262,15 +262,16 @@ namespace Kingdee.K3.Setup.Fx
                     CancelSetup(false);
 					break;
 				case NavCommands.Complete:
-                    // Runs every checked finish action before the runtime stops. pfer is null
-                    // until the workflow finishes, so Complete before that just stops the runtime.
-                    if (pfer != null && pfer.FinishActions != null)
+                    // Runs every checked finish action before the runtime stops. finishArgs is
+                    // null until the workflow finishes, so Complete before that just stops the
+                    // runtime.
+                    if (finishArgs != null && finishArgs.FinishActions != null)
                     {
-                        foreach (FinishInstallAction coa in pfer.FinishActions)
+                        foreach (FinishInstallAction action in finishArgs.FinishActions)
                         {
-                            if (coa.IsChecked && coa.Command != null)
+                            if (action.IsChecked && action.Command != null)
                             {
-                                UtilityEx.DoCommandWithOutput(this, coa.Command);
+                                UtilityEx.DoCommandWithOutput(this, action.Command);
                             }
                         }
                     }
@@ -560,29 +561,29 @@ namespace Kingdee.K3.Setup.Fx
 			this.mainWindow.ShowOverallProgress(e.Progress);
 		}
 
-		ProcessFinishEventArg pfer;
+		ProcessFinishEventArg finishArgs;
 		private void workflow_Finished(object sender, TaskFinishEventArgs e)
 		{
 
-            pfer = new ProcessFinishEventArg();
+            finishArgs = new ProcessFinishEventArg();
             // When the run is cancelled, FinishActions stays null, so Complete runs no follow-up
             // commands.
             if (e.BeCancelled)
             {
-                pfer.Type = FinisheType.Cancel;
-                pfer.Message = ResourcesHelper.getInstance().ReadRes("FinishedSetup_BeCancel_Message");
-                pfer.Exceptions = workflow.UnhandledExceptions;
+                finishArgs.Type = FinisheType.Cancel;
+                finishArgs.Message = ResourcesHelper.getInstance().ReadRes("FinishedSetup_BeCancel_Message");
+                finishArgs.Exceptions = workflow.UnhandledExceptions;
             }
             else {
-                pfer.Type = GetFinishedType(setupType);
-                pfer.Message = GetFinishedMessage(setupType);
-                pfer.Exceptions = workflow.UnhandledExceptions;
-                pfer.FinishActions = GetFinishedActions(setupType);
+                finishArgs.Type = GetFinishedType(setupType);
+                finishArgs.Message = GetFinishedMessage(setupType);
+                finishArgs.Exceptions = workflow.UnhandledExceptions;
+                finishArgs.FinishActions = GetFinishedActions(setupType);
             }
             
            
 
-            mainWindow.FinishedSetupProcess(pfer);
+            mainWindow.FinishedSetupProcess(finishArgs);
 		    mainWindow.CurrentNavSettings.GoEnd();
 
 		}
@@ -593,7 +594,7 @@ namespace Kingdee.K3.Setup.Fx
         /// </summary>
         private IList<FinishInstallAction> GetFinishedActions(ProcessType setupType)
         {
-            IList<FinishInstallAction> coa = new List<FinishInstallAction>();
+            IList<FinishInstallAction> actions = new List<FinishInstallAction>();
 
             string url;
 
@@ -630,7 +631,7 @@ namespace Kingdee.K3.Setup.Fx
                         };
 
 
-                        coa.Add(new FinishInstallAction
+                        actions.Add(new FinishInstallAction
                         {
                             Title = ResourcesHelper.getInstance().ReadRes("FinishControlForInstall_OpenDataCenter"),
                             IsChecked = true,
@@ -655,7 +656,7 @@ namespace Kingdee.K3.Setup.Fx
                         }
                     }
 
-                    coa.Add(new FinishInstallAction
+                    actions.Add(new FinishInstallAction
                     {
                         Title = ResourcesHelper.getInstance().ReadRes("FinishControlForInstall_OpenLogFile"),
                         IsChecked = true,
@@ -688,7 +689,7 @@ namespace Kingdee.K3.Setup.Fx
 
                     break;
             }
-            return coa;
+            return actions;
         }
         
 

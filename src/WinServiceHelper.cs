@@ -68,16 +68,16 @@ namespace Kingdee.K3.Setup.Fx
         {
             using (ServiceController service = new ServiceController(serviceName))
             {
-                int millisec1 = Environment.TickCount;
+                int startTick = Environment.TickCount;
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
                 service.Stop();
                 service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
                 // count the rest of the timeout
-                int millisec2 = Environment.TickCount;
+                int stopTick = Environment.TickCount;
                 // With a 30000 ms budget and a stop taking 12000 ms, the start may wait 18000 ms.
-                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
+                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (stopTick - startTick));
 
                 service.Start();
                 service.WaitForStatus(ServiceControllerStatus.Running, timeout);
